@@ -30,8 +30,8 @@ namespace SyleLia
             {
                 ResultLabel.Text = "Reading from ODBC...";
 
-                var start = StartDate.Date.ToString("yyyy-MM-dd");
-                var end = EndDate.Date.ToString("yyyy-MM-dd");
+                var start = StartDate.Date?.ToString("yyyy-MM-dd");
+                var end = EndDate.Date?.ToString("yyyy-MM-dd");
 
                 // Groups punches by badge and calendar day: the earliest 'I' punch gives clockin
                 // and the latest 'O' punch gives clockout. A day with no punch of one type yields
