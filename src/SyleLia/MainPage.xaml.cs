@@ -63,7 +63,7 @@ namespace SyleLia
 
                 int count = 0;
                 int total = rows.Count;
-                string baseUrl = "https://attendance.example/mobilescripts/insertbiologs.php";
+                string baseUrl = Environment.GetEnvironmentVariable("SYLELIA_BIOLOGS_URL") ?? "https://attendance.example/mobilescripts/insertbiologs.php";
 
                 BtnUpload.IsEnabled = false; // disable button during upload
 
@@ -72,10 +72,9 @@ namespace SyleLia
                     string empid = row.ContainsKey("emp_id") ? row["emp_id"]?.ToString() ?? "" : "";
                     // Holds the yyyy-mm-dd text produced by Format in the query.
                     string tdate = row.ContainsKey("WorkDate") ? row["WorkDate"]?.ToString() ?? "" : ""; // yyyy-mm-dd
-                    // The ?? fallback only covers a null reference. A NULL column comes back as
-                    // DBNull, which ToString turns into an empty string, not "00:00:00".
-                    string clockin = row.ContainsKey("clockin") ? row["clockin"]?.ToString() ?? "00:00:00" : "00:00:00";
-                    string clockout = row.ContainsKey("clockout") ? row["clockout"]?.ToString() ?? "00:00:00" : "00:00:00";
+                    // A NULL column comes back as DBNull and is sent as "00:00:00", like a missing one.
+                    string clockin = row.ContainsKey("clockin") && row["clockin"] is not DBNull ? row["clockin"]?.ToString() ?? "00:00:00" : "00:00:00";
+                    string clockout = row.ContainsKey("clockout") && row["clockout"] is not DBNull ? row["clockout"]?.ToString() ?? "00:00:00" : "00:00:00";
                     string breakout = "00:00:00";
                     string breakin = "00:00:00";
                     string otclockin = "00:00:00";
@@ -89,8 +88,8 @@ namespace SyleLia
                 { "clockout", clockout },
                 { "otclockin", otclockin },
                 { "otclockout", otclockout },
-                { "username", "demo@attendance.example" },
-                { "userpass", "YOUR_UPLOAD_PASSWORD" },
+                { "username", TextEmail.Text },
+                { "userpass", TextPassword.Text },
                 { "breakout", breakout },
                 { "breakin", breakin }
             };

@@ -19,7 +19,7 @@ namespace SyleLia.Services
             // Relative paths in the posts below are resolved against this base address.
             _client = new HttpClient
             {
-                BaseAddress = new Uri("https://webapps.attendance.example")
+                BaseAddress = new Uri(Environment.GetEnvironmentVariable("SYLELIA_API_URL") ?? "https://webapps.attendance.example")
             };
         }
 

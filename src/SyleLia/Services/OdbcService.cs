@@ -44,10 +44,9 @@ namespace SyleLia.Services
                     int count = 0;
                     while (reader.Read())
                     {
-                        // A max of 0 means no limit. When max is null, count < max is always
-                        // false, so no rows are added. Past the limit the reader still runs to the
-                        // end, counting rows but not storing them.
-                        if (max == 0 || count < max)
+                        // A max of 0 or null means no limit. Past the limit the reader still runs
+                        // to the end, counting rows but not storing them.
+                        if (max is null or 0 || count < max)
                         {
                             var row = new Dictionary<string, object>();
 
