@@ -13,7 +13,13 @@ biologs, records = {}, []
 
 class Handler(BaseHTTPRequestHandler):
     def do_POST(self):
-        body = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode()
+        body = self.rfile.read(int(self.headers.get("Content-Length", 0)))
+        if self.headers.get("Transfer-Encoding") == "chunked":
+            while size := int(self.rfile.readline(), 16):
+                body += self.rfile.read(size)
+                self.rfile.readline()
+            self.rfile.readline()
+        body = body.decode()
         if self.path == "/mobilescripts/insertbiologs.php":
             form = {key: values[0] for key, values in parse_qs(body, keep_blank_values=True).items()}
             if form.get("username") != username or form.get("userpass") != password:

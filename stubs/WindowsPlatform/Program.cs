@@ -202,7 +202,7 @@ namespace SyleLia.WindowsPlatform
         public async Task<FileResult> PickAsync(PickOptions options)
         {
             Console.WriteLine($"{options?.PickerTitle}: enter a path (empty cancels)");
-            var pick = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var pick = new TaskCompletionSource<string>();
             _pick = pick;
             var path = await pick.Task;
             return path == "" ? null : new FileResult(path);
