@@ -132,11 +132,9 @@ SQLRETURN SQL_API SQLDisconnect(SQLHDBC h)
 
 SQLRETURN SQL_API SQLGetInfo(SQLHDBC h, SQLUSMALLINT type, SQLPOINTER value, SQLSMALLINT size, SQLSMALLINT *len)
 {
-    const char *text = type == SQL_DRIVER_ODBC_VER ? "03.00" : type == SQL_DBMS_NAME ? "ACCESS" : type == SQL_DBMS_VER ? "04.00.0000" : NULL;
-    if (text)
-        put_text(value, size, len, text);
-    else if (value)
-        memset(value, 0, size > 0 && size < 8 ? size : 4);
+    if (type != SQL_DRIVER_ODBC_VER)
+        return fail(h, "HY096", "information type not supported");
+    put_text(value, size, len, "03.00");
     return SQL_SUCCESS;
 }
 
@@ -171,30 +169,12 @@ SQLRETURN SQL_API SQLRowCount(SQLHSTMT h, SQLLEN *count)
     return SQL_SUCCESS;
 }
 
-SQLRETURN SQL_API SQLDescribeCol(SQLHSTMT h, SQLUSMALLINT col, SQLCHAR *name, SQLSMALLINT size, SQLSMALLINT *len,
-    SQLSMALLINT *type, SQLULEN *colsize, SQLSMALLINT *digits, SQLSMALLINT *nullable)
-{
-    put_text(name, size, len, sqlite3_column_name(((Handle *)h)->st, col - 1));
-    if (type)
-        *type = SQL_VARCHAR;
-    if (colsize)
-        *colsize = 255;
-    if (digits)
-        *digits = 0;
-    if (nullable)
-        *nullable = SQL_NULLABLE_UNKNOWN;
-    return SQL_SUCCESS;
-}
-
 SQLRETURN SQL_API SQLColAttribute(SQLHSTMT h, SQLUSMALLINT col, SQLUSMALLINT field, SQLPOINTER text,
     SQLSMALLINT size, SQLSMALLINT *len, SQLLEN *number)
 {
-    int named = field == SQL_DESC_NAME || field == SQL_COLUMN_NAME || field == SQL_DESC_LABEL || field == SQL_DESC_BASE_COLUMN_NAME;
-    put_text(text, size, len, named ? sqlite3_column_name(((Handle *)h)->st, col - 1) : "");
+    put_text(text, size, len, field == SQL_DESC_NAME ? sqlite3_column_name(((Handle *)h)->st, col - 1) : "");
     if (number)
-        *number = field == SQL_DESC_CONCISE_TYPE || field == SQL_DESC_TYPE || field == SQL_COLUMN_TYPE ? SQL_VARCHAR
-            : field == SQL_DESC_LENGTH || field == SQL_DESC_OCTET_LENGTH || field == SQL_COLUMN_LENGTH || field == SQL_DESC_DISPLAY_SIZE ? 255
-            : field == SQL_DESC_NULLABLE ? SQL_NULLABLE_UNKNOWN : 0;
+        *number = field == SQL_DESC_CONCISE_TYPE ? SQL_VARCHAR : 0;
     return SQL_SUCCESS;
 }
 

@@ -7,7 +7,6 @@ namespace Microsoft.Windows.ApplicationModel.WindowsAppRuntime
 {
     public enum DeploymentStatus
     {
-        Unknown,
         Ok
     }
 

@@ -96,10 +96,11 @@ namespace SyleLia.WindowsPlatform
                 {
                     action();
                 }
-                finally
+                catch (Exception ex)
                 {
-                    done.Set();
+                    Console.WriteLine("Unhandled: " + ex.Message);
                 }
+                done.Set();
             });
             done.Wait();
         }
