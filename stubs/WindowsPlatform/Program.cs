@@ -75,7 +75,7 @@ namespace SyleLia.WindowsPlatform
                 if (verb == "quit")
                     break;
                 else if (verb == "wait")
-                    Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest)));
+                    Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)));
                 else if (verb == "show")
                     Invoke(Show);
                 else if (verb == "click")

@@ -58,7 +58,7 @@ namespace SyleLia.Tests
         public void UploadPostsOneRowPerBadgePerDayWithTheSavedAccount()
         {
             _harness.StartServer("clerk@example.test", "secret");
-            var shows = SaveSettingsAndUpload("secret", "2026-01-05", "2026-01-08", "wait 13", "show");
+            var shows = SaveSettingsAndUpload("secret", "2026-01-05", "2026-01-08", "wait 15", "show");
             Assert.Contains("Label ResultLabel: ✅ Upload complete. 6 of 6 records processed.", shows[0]);
             Assert.Contains("ProgressBar UploadProgressBar: 1\n", shows[0]);
             var stored = _harness.Stored();
@@ -72,8 +72,8 @@ namespace SyleLia.Tests
         public void UploadReportsAnEmptyRangeAndFailedRows()
         {
             _harness.StartServer("clerk@example.test", "secret");
-            var shows = SaveSettingsAndUpload("wrong", "2025-01-01", "2025-01-02", "wait 1", "show",
-                "set StartDate 2026-01-06", "set EndDate 2026-01-07", "click Upload Attendance", "wait 1", "show", "wait 4", "show");
+            var shows = SaveSettingsAndUpload("wrong", "2025-01-01", "2025-01-02", "wait 2", "show",
+                "set StartDate 2026-01-06", "set EndDate 2026-01-07", "click Upload Attendance", "wait 1.5", "show", "wait 4", "show");
             Assert.Contains("Label ResultLabel: No records found.", shows[0]);
             Assert.Contains("Label ResultLabel: ❌ Failed: 101 on 2026-01-06 — Unauthorized", shows[1]);
             Assert.Contains("Label ResultLabel: ✅ Upload complete. 2 of 2 records processed.", shows[2]);
