@@ -165,7 +165,7 @@ SQLRETURN SQL_API SQLNumResultCols(SQLHSTMT h, SQLSMALLINT *count)
 
 SQLRETURN SQL_API SQLRowCount(SQLHSTMT h, SQLLEN *count)
 {
-    *count = sqlite3_column_count(((Handle *)h)->st) ? -1 : sqlite3_changes(sqlite3_db_handle(((Handle *)h)->st));
+    *count = sqlite3_column_count(((Handle *)h)->st) ? -1 : sqlite3_changes(((Handle *)h)->conn);
     return SQL_SUCCESS;
 }
 
@@ -183,7 +183,7 @@ SQLRETURN SQL_API SQLFetch(SQLHSTMT hstmt)
     Handle *h = hstmt;
     int rc = sqlite3_step(h->st);
     h->col = 0;
-    return rc == SQLITE_ROW ? SQL_SUCCESS : rc == SQLITE_DONE ? SQL_NO_DATA : fail(h, "HY000", sqlite3_errmsg(sqlite3_db_handle(h->st)));
+    return rc == SQLITE_ROW ? SQL_SUCCESS : rc == SQLITE_DONE ? SQL_NO_DATA : fail(h, "HY000", sqlite3_errmsg(h->conn));
 }
 
 SQLRETURN SQL_API SQLMoreResults(SQLHSTMT h)

@@ -90,18 +90,8 @@ namespace SyleLia.WindowsPlatform
         private void Invoke(Action action)
         {
             using var done = new ManualResetEventSlim();
-            _queue.Add(() =>
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine("Unhandled: " + ex.Message);
-                }
-                done.Set();
-            });
+            _queue.Add(action);
+            _queue.Add(done.Set);
             done.Wait();
         }
 
