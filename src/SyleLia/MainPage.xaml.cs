@@ -31,7 +31,8 @@ namespace SyleLia
                 ResultLabel.Text = "Reading from ODBC...";
 
                 var start = StartDate.Date?.ToString("yyyy-MM-dd");
-                var end = EndDate.Date?.ToString("yyyy-MM-dd");
+                // The end bound is the last second of the end date, so BETWEEN takes in that whole day.
+                var end = EndDate.Date?.ToString("yyyy-MM-dd '23:59:59'");
 
                 // Groups punches by badge and calendar day: the earliest 'I' punch gives clockin
                 // and the latest 'O' punch gives clockout. A day with no punch of one type yields
@@ -49,8 +50,8 @@ namespace SyleLia
             ORDER BY Format(C.CHECKTIME,'yyyy-mm-dd') ASC";
 
 
-                // Returns at most 1000 rows. A read failure is logged inside the service and also
-                // returns an empty list, so it shows here as "No records found".
+                // Returns at most 1000 rows. A read failure is logged inside the service and thrown
+                // on, so it shows here as "Error: ...".
                 var rows = await _odbc.ReadRowsAsync(sql, TextMDB.Text, 1000);
 
                 if (rows.Count == 0)
@@ -64,6 +65,7 @@ namespace SyleLia
                 int count = 0;
                 int total = rows.Count;
                 string baseUrl = Environment.GetEnvironmentVariable("SYLELIA_BIOLOGS_URL") ?? "https://attendance.example/mobilescripts/insertbiologs.php";
+                using var client = new HttpClient();
 
                 BtnUpload.IsEnabled = false; // disable button during upload
 
@@ -97,7 +99,7 @@ namespace SyleLia
                     try
                     {
                         var content = new FormUrlEncodedContent(values);
-                        var response = await new HttpClient().PostAsync(baseUrl, content);
+                        var response = await client.PostAsync(baseUrl, content);
                         var result = await response.Content.ReadAsStringAsync();
 
                         // A failed row only updates the label; the loop carries on with the next
@@ -278,9 +280,9 @@ namespace SyleLia
                                       userpassword = @userpassword 
                                   WHERE settings_id = 1";
 
-                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text);
-                        command.Parameters.AddWithValue("@useremail", TextEmail.Text);
-                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text);
+                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text ?? "");
+                        command.Parameters.AddWithValue("@useremail", TextEmail.Text ?? "");
+                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text ?? "");
 
                         command.ExecuteNonQuery();
 
@@ -303,9 +305,9 @@ namespace SyleLia
                                   (settings_id, mdb_location, useremail, userpassword) 
                                   VALUES (1, @mdb_location, @useremail, @userpassword)";
 
-                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text);
-                        command.Parameters.AddWithValue("@useremail", TextEmail.Text);
-                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text);
+                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text ?? "");
+                        command.Parameters.AddWithValue("@useremail", TextEmail.Text ?? "");
+                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text ?? "");
 
                         command.ExecuteNonQuery();
 

@@ -15,11 +15,12 @@ namespace SyleLia.Tests
         public void SetupShowsTheCardAndSavedSettingsLoadAtTheNextStart()
         {
             var shows = _harness.RunApp("show", "click Setup", "show",
-                "set TextMDB /data/att2000.mdb", "set TextEmail clerk@example.test", "set TextPassword first",
+                "set TextMDB /data/att2000.mdb", "set TextEmail clerk@example.test", "click Save Settings", "set TextPassword first",
                 "click Save Settings", "click Close", "show");
             Assert.Contains("Label ResultLabel: Ready", shows[0]);
             Assert.DoesNotContain("SETTINGS", shows[0]);
             Assert.Contains("Label: SETTINGS", shows[1]);
+            Assert.DoesNotContain("Unhandled", shows[1]);
             Assert.DoesNotContain("SETTINGS", shows[2]);
 
             shows = _harness.RunApp("click Setup", "show", "set TextPassword second", "click Save Settings");
@@ -73,7 +74,7 @@ namespace SyleLia.Tests
         {
             _harness.StartServer("clerk@example.test", "secret");
             var shows = SaveSettingsAndUpload("wrong", "2025-01-01", "2025-01-02", "wait 2", "show",
-                "set StartDate 2026-01-06", "set EndDate 2026-01-07", "click Upload Attendance", "wait 1.5", "show", "wait 4", "show");
+                "set StartDate 2026-01-06", "set EndDate 2026-01-06", "click Upload Attendance", "wait 1.5", "show", "wait 4", "show");
             Assert.Contains("Label ResultLabel: No records found.", shows[0]);
             Assert.Contains("Label ResultLabel: ❌ Failed: 101 on 2026-01-06 — Unauthorized", shows[1]);
             Assert.Contains("Label ResultLabel: ✅ Upload complete. 2 of 2 records processed.", shows[2]);

@@ -12,7 +12,7 @@ namespace SyleLia.Tests
                 MAX(IIf(C.CHECKTYPE='O', Format(C.CHECKTIME,'hh:nn'), NULL)) AS clockout
             FROM CHECKINOUT AS C
             INNER JOIN USERINFO AS U ON C.USERID=U.USERID
-            WHERE C.CHECKTIME BETWEEN #2026-01-05# AND #2026-01-08#
+            WHERE C.CHECKTIME BETWEEN #2026-01-05# AND #2026-01-07 23:59:59#
             GROUP BY U.Badgenumber, Format(C.CHECKTIME,'yyyy-mm-dd')
             ORDER BY Format(C.CHECKTIME,'yyyy-mm-dd') ASC";
 
@@ -38,7 +38,7 @@ namespace SyleLia.Tests
             Assert.IsType<DBNull>(rows[4]["clockout"]);
             Assert.Equal(6, (await odbc.ReadRowsAsync(PageQuery, mdb, 0)).Count);
             Assert.Equal(2, (await odbc.ReadRowsAsync(PageQuery, mdb, 2)).Count);
-            Assert.Empty(await odbc.ReadRowsAsync(PageQuery, Path.Combine(_harness.Folder, "missing.mdb"), null));
+            await Assert.ThrowsAsync<System.Data.Odbc.OdbcException>(() => odbc.ReadRowsAsync(PageQuery, Path.Combine(_harness.Folder, "missing.mdb"), null));
             Assert.False(File.Exists(Path.Combine(_harness.Folder, "missing.mdb")));
         }
 

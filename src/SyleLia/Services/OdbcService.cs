@@ -66,6 +66,7 @@ namespace SyleLia.Services
                 {
                     Console.WriteLine($"[OdbcService] Read failed: {ex.Message}");
                     System.Diagnostics.Debug.WriteLine("Read failed: " + ex.ToString());
+                    throw;
                 }
 
                 return result;
