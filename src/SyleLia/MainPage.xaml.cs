@@ -280,9 +280,9 @@ namespace SyleLia
                                       userpassword = @userpassword 
                                   WHERE settings_id = 1";
 
-                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text ?? "");
-                        command.Parameters.AddWithValue("@useremail", TextEmail.Text ?? "");
-                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text ?? "");
+                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text);
+                        command.Parameters.AddWithValue("@useremail", TextEmail.Text);
+                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text);
 
                         command.ExecuteNonQuery();
 
@@ -305,9 +305,9 @@ namespace SyleLia
                                   (settings_id, mdb_location, useremail, userpassword) 
                                   VALUES (1, @mdb_location, @useremail, @userpassword)";
 
-                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text ?? "");
-                        command.Parameters.AddWithValue("@useremail", TextEmail.Text ?? "");
-                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text ?? "");
+                        command.Parameters.AddWithValue("@mdb_location", TextMDB.Text);
+                        command.Parameters.AddWithValue("@useremail", TextEmail.Text);
+                        command.Parameters.AddWithValue("@userpassword", TextPassword.Text);
 
                         command.ExecuteNonQuery();
 
