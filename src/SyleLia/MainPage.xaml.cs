@@ -18,10 +18,10 @@ namespace SyleLia
             _odbc = IPlatformApplication.Current.Services.GetRequiredService<OdbcService>();
             _export = IPlatformApplication.Current.Services.GetRequiredService<ExportService>();
 
-            // The table must exist before CheckforAdmin reads from it; if it is missing that read
+            // The table must exist before LoadSettings reads from it; if it is missing that read
             // throws and is only logged.
             CreateSqliteTables();
-            CheckforAdmin();
+            LoadSettings();
         }
 
         private async void OnExportClicked(object sender, EventArgs e)
@@ -175,7 +175,7 @@ namespace SyleLia
         /// Loads settings row 1 into the fields and the form. With no such row, the fields stay
         /// empty.
         /// </summary>
-        public void CheckforAdmin()
+        public void LoadSettings()
         {
             try
             {
