@@ -215,17 +215,17 @@ namespace SyleLia
         }
 
 
-        private void Button_Clicked(object sender, EventArgs e)
+        private void BtnSetup_Clicked(object sender, EventArgs e)
         {
-            cardEnroll.ZIndex = 999;
-            cardEnroll.IsVisible = true;
+            cardSettings.ZIndex = 999;
+            cardSettings.IsVisible = true;
 
         }
 
         private void BtnClose_Clicked(object sender, EventArgs e)
         {
-            cardEnroll.ZIndex = 999;
-            cardEnroll.IsVisible = false;
+            cardSettings.ZIndex = 999;
+            cardSettings.IsVisible = false;
         }
 
       
