@@ -145,7 +145,7 @@ namespace SyleLia
             {
                 string dbpath = Path.Combine(FileSystem.AppDataDirectory, "syleliadb.db");
                 var connstring = $"Data Source={dbpath}";
-                using (var connection = new Microsoft.Data.Sqlite.SqliteConnection(connstring))
+                using (var connection = new SqliteConnection(connstring))
                 {
                     connection.Open();
 
@@ -182,7 +182,7 @@ namespace SyleLia
                 string dbpath = Path.Combine(FileSystem.AppDataDirectory, "syleliadb.db");
                 var connstring = $"Data Source={dbpath}";
 
-                using (var connection = new Microsoft.Data.Sqlite.SqliteConnection(connstring))
+                using (var connection = new SqliteConnection(connstring))
                 {
                     connection.Open();
 

@@ -45,7 +45,7 @@ namespace SyleLia.Services
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine("Upload failed: " + ex.ToString());
+                Debug.WriteLine("Upload failed: " + ex.ToString());
                 return false;
             }
         }
